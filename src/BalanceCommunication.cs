@@ -3,6 +3,7 @@ namespace CalvaDor
     using System;
     using System.Collections.Specialized;
     using System.Runtime.InteropServices;
+    using System.Text.RegularExpressions;
     using System.Threading;
 
     public sealed class BalanceCommunication
@@ -706,7 +707,7 @@ namespace CalvaDor
             byte[] bUserInformation = new byte[11];
 
             //ファイル読込
-            string strPath = _balanceFilePathSetting.BackupFolder;
+            string strPath = _balanceFilePathSetting.RestoreFolder;
             // The file is loaded before anything is written to the balance. A load failure reports
             // 60 and leaves the balance untouched.
             bool bResult = _userInformationFile.Load(strPath);
@@ -1244,13 +1245,12 @@ namespace CalvaDor
                             string strBehindDot = str.Substring(nDot + 1);
 
                             double dFirmware = double.Parse(strTempFirmware);
-                            double dBehindDot = double.Parse(strBehindDot);
+                            double dBehindDot = double.Parse(Regex.Match(strBehindDot, "^[0-9]+").Value);
 
                             // The version text is split at the first '.'. For "1.42CG", the part
-                            // before the dot is "1" and the part after is "42CG". double.Parse
-                            // throws on trailing letters, and the empty catch then leaves bResult
-                            // false and nErrorNo 0.
-                            if (dFirmware == 1 && dBehindDot < 1.42)
+                            // before the dot is "1" and the minor is read from the leading digits
+                            // of "42CG".
+                            if (dFirmware == 1 && dBehindDot < 42)
                             {
                                 nErrorNo = 20;   //Firmware Version
                                 bResult = false;
@@ -1263,7 +1263,7 @@ namespace CalvaDor
                         }
                         catch
                         {
-                            ;
+                            nErrorNo = 20;   //読めないFirmware Version
                         }
                         break;
                     }
@@ -1285,9 +1285,9 @@ namespace CalvaDor
                             string strBehindDot = str.Substring(nDot + 1);
 
                             double dFirmware = double.Parse(strTempFirmware);
-                            double dBehindDot = double.Parse(strBehindDot);
+                            double dBehindDot = double.Parse(Regex.Match(strBehindDot, "^[0-9]+").Value);
 
-                            if (dFirmware == 1 && dBehindDot < 1.42)
+                            if (dFirmware == 1 && dBehindDot < 42)
                             {
                                 nErrorNo = 20;   //Firmware Version
                                 bResult = false;
@@ -1300,7 +1300,7 @@ namespace CalvaDor
                         }
                         catch
                         {
-                            ;
+                            nErrorNo = 20;   //読めないFirmware Version
                         }
                         break;
                     }   
@@ -1315,7 +1315,7 @@ namespace CalvaDor
                             int nPos = strFirmware.IndexOf(FirmwareE);
                             //「E」の後の部分を切り出し -> 例：1.42CG
 
-                            string str = strFirmware.Substring(nPos + 2);
+                            string str = strFirmware.Substring(nPos + 1);
 
                             //小数点の位置
                             int nDot = str.IndexOf(".");
@@ -1324,9 +1324,9 @@ namespace CalvaDor
                             string strBehindDot = str.Substring(nDot + 1);
 
                             double dFirmware = double.Parse(strTempFirmware);
-                            double dBehindDot = double.Parse(strBehindDot);
+                            double dBehindDot = double.Parse(Regex.Match(strBehindDot, "^[0-9]+").Value);
 
-                            if (dFirmware == 1 && dBehindDot < 1.42)
+                            if (dFirmware == 1 && dBehindDot < 42)
                             {
                                 nErrorNo = 20;   //Firmware Version
                                 bResult = false;
@@ -1339,7 +1339,7 @@ namespace CalvaDor
                         }
                         catch
                         {
-                            ;
+                            nErrorNo = 20;   //読めないFirmware Version
                         }
                         break;
                     }

@@ -1,6 +1,5 @@
 using System.IO.Ports;
 using System.Windows.Forms;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace CalvaDor
 {
