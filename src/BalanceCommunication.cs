@@ -310,15 +310,18 @@ namespace CalvaDor
 
         /// <summary>
         /// Stops communication and releases the native handle and buffers when the object is
-        /// collected. Uninitalize deletes the same handle, so the handle is deleted again here.
+        /// collected. A handle that Uninitalize already deleted is 0 and is not deleted again.
         /// </summary>
         ~BalanceCommunication()
         {
-            // COM通信終了
-            RS232C_StopComm(_handle);
+            if (_handle != 0)
+            {
+                // COM通信終了
+                RS232C_StopComm(_handle);
 
-            // RS232CスパローのHandleを解除
-            RS232C_Delete(_handle);
+                // RS232CスパローのHandleを解除
+                RS232C_Delete(_handle);
+            }
 
             //Receive Buffer Free
             Marshal.FreeHGlobal(ptrRecv);
@@ -343,6 +346,11 @@ namespace CalvaDor
         public void Uninitalize()
         {
             RS232C_Delete(_handle);
+            _handle = 0;
+            if (_settingCommunication.Log == true)
+            {
+                LOG_Uninitialize();//log
+            }
         }
 
         /// <summary>
@@ -534,9 +542,6 @@ namespace CalvaDor
         /// </summary> 
         public void BackupProc(ProgressHandler progress_event, ErrorHandler error_event, CompleteHandler complete_event)
         {
-            // UIイベントを追加する
-            AddEventHandeler(progress_event, error_event, complete_event);
-
             // 独自のスレッドを開始する
             try
             {
@@ -545,6 +550,11 @@ namespace CalvaDor
                 {
                     workBackupThread.Join();
                 }
+
+                // UIイベントを追加する
+                // Only after the previous run has ended, because its DeleteEventHandeler removes
+                // the stored handlers.
+                AddEventHandeler(progress_event, error_event, complete_event);
 
                 if (workBackupThread != null)
                 {
@@ -616,6 +626,9 @@ namespace CalvaDor
                 }
                 else
                 {
+                    // A read that failed because of a stop ends the run silently.
+                    if (bThreadEnd == true) { break; }
+
                     // The first failed ID aborts the whole backup, so nothing is saved to the
                     // file.
                     ErrorEvent(nErrorNo);
@@ -664,9 +677,6 @@ namespace CalvaDor
         /// </summary> 
         public void RestoreProc(ProgressHandler progress_event, ErrorHandler error_event, CompleteHandler complete_event)
         {
-            // UIイベントを追加する
-            AddEventHandeler(progress_event, error_event, complete_event);
-
             // 独自のスレッドを開始する
             try
             {
@@ -675,6 +685,11 @@ namespace CalvaDor
                 {
                     workRestoreThread.Join();
                 }
+
+                // UIイベントを追加する
+                // Only after the previous run has ended, because its DeleteEventHandeler removes
+                // the stored handlers.
+                AddEventHandeler(progress_event, error_event, complete_event);
 
                 if (workRestoreThread != null)
                 {
@@ -763,6 +778,8 @@ namespace CalvaDor
                     //Writeの実施 
                     if (WriteUserIDInformation(nID, nLineCount + 1, WriteData, out nErrorNo) == false)
                     {
+                        if (bThreadEnd == true) { break; }
+
                         ErrorEvent(nErrorNo);       // ErrorNoの通信エラーを表示
                         // イベントを終了
                         DeleteEventHandeler();
@@ -796,9 +813,6 @@ namespace CalvaDor
         /// </summary> 
         public void VerifyProc(ProgressHandler progress_event, ErrorHandler error_event, CompleteHandler complete_event, string strFileFolder)
         {
-            // UIイベントを追加する
-            AddEventHandeler(progress_event, error_event, complete_event);
-
             strVerifyFileFolder = strFileFolder;
 
             // 独自のスレッドを開始する
@@ -809,6 +823,11 @@ namespace CalvaDor
                 {
                     workVerifyThread.Join();
                 }
+
+                // UIイベントを追加する
+                // Only after the previous run has ended, because its DeleteEventHandeler removes
+                // the stored handlers.
+                AddEventHandeler(progress_event, error_event, complete_event);
 
                 if (workVerifyThread != null)
                 {
@@ -889,6 +908,8 @@ namespace CalvaDor
                 }
                 else
                 {
+                    if (bThreadEnd == true) { break; }
+
                     ErrorEvent(nErrorNo);
                     // イベントを終了
                     DeleteEventHandeler();
@@ -1411,8 +1432,8 @@ namespace CalvaDor
             for (nRetry = 0; nRetry < MAX_RETRY; nRetry++)
             {
                 // A stop request ends the retries before sending. bResult then stays false with
-                // nErrorNo 0, and the worker threads check bThreadEnd again before they report
-                // anything.
+                // the error of the last try, and the worker threads check bThreadEnd before they
+                // report it.
                 if (bThreadEnd == true) { break; }
 
                 //通信実施

@@ -132,6 +132,7 @@ namespace CalvaDor
             int nReadSize = 0;
             bool bResult = false;
             byte[] bUserInformation = new byte[11];
+            byte[,,] bLoadUserInformation = new byte[91, 11, 11];
 
             long nSumUserInformatin = 0;
             long nReadSumUserInformation = 0;
@@ -157,9 +158,9 @@ namespace CalvaDor
                             nReadSize = brCID.Read(bUserInformation, 0, 11);
                             for (int k = 0; k < 11; k++)
                             {
-                                // Records are copied in while reading, so a later failure still
-                                // leaves this file's data in the array.
-                                _bUserInformation[i, j, k] = bUserInformation[k];
+                                // Records are read into a new array, which replaces the stored
+                                // one only when the whole file checks out.
+                                bLoadUserInformation[i, j, k] = bUserInformation[k];
                                 nSumUserInformatin += bUserInformation[k];
                             }
                         }
@@ -175,6 +176,10 @@ namespace CalvaDor
                     if (nSumUserInformatin != nReadSumUserInformation)
                     {
                         bResult = false;
+                    }
+                    if (bResult == true)
+                    {
+                        _bUserInformation = bLoadUserInformation;
                     }
 
                     brCID.Close();

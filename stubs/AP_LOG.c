@@ -11,6 +11,11 @@ int LOG_Initialize(void)
     return 1;
 }
 
+int LOG_Uninitialize(void)
+{
+    return 1;
+}
+
 int LOG_Write(int type, const char *text)
 {
     FILE *f = fopen("AP_LOG.log", "a");

@@ -69,11 +69,27 @@ namespace CalvaDor.Tests
         [InlineData(3, 10)]     // LS1.50
         [InlineData(4, 10)]     // E1.42
         [InlineData(5, 20)]     // LD1.30CG is too old
+        [InlineData(8, 20)]     // LD1.CG can't be read
         public void ComTestChecksTheFirmwareBeforeTheLogin(int nPort, int nExpected)
         {
             BalanceCommunication balance = _fixture.Connect(nPort, _settingFilePath, _userInformationFile);
             Assert.True(balance.Open());
             Assert.Equal(nExpected, balance.ComTestProc(out string strSerialNumber));
+            balance.Close();
+            balance.Uninitalize();
+        }
+
+        [Fact]
+        public void StopEndsTheJobWithoutAReport()
+        {
+            // The stand-in on COM7 waits for LF, so the read of user 1 times out while the stop waits.
+            int nReports = 0;
+            BalanceCommunication balance = _fixture.Connect(7, _settingFilePath, _userInformationFile);
+            Assert.True(balance.Open());
+            balance.BackupProc(nUserID => nReports++, nErrorNo => nReports++, () => nReports++);
+            Thread.Sleep(500);
+            Assert.True(balance.StopProc());
+            Assert.Equal(0, nReports);
             balance.Close();
             balance.Uninitalize();
         }

@@ -37,6 +37,8 @@ namespace CalvaDor.Tests
             Start(4, "-f E1.42 -u 01");
             Start(5, "-f LD1.30CG");
             Start(6, "-s R000000001");
+            Start(7, "-d LF");
+            Start(8, "-f LD1.CG");
             Environment.SetEnvironmentVariable("COM9", Path.Combine(Folder, "nothing"));
         }
 
