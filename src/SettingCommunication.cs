@@ -77,7 +77,7 @@ namespace CalvaDor
 				XmlWriterSettings settings = new XmlWriterSettings();
 				settings.Indent = true;
 				settings.CloseOutput = true;
-				XmlSerializer serializer = new XmlSerializer(typeof(SettingCommunication)); ;
+				XmlSerializer serializer = new XmlSerializer(typeof(SettingCommunication));
 				xmlWriter = XmlWriter.Create(settingFile, settings);
 				// Serializer object
 				serializer.Serialize(xmlWriter, this);
@@ -108,7 +108,7 @@ namespace CalvaDor
 				XmlReader xmlReader = null;
 				try
 				{
-					XmlSerializer serializer = new XmlSerializer(typeof(SettingCommunication)); ;
+					XmlSerializer serializer = new XmlSerializer(typeof(SettingCommunication));
 					xmlReader = XmlReader.Create(settingFile);
 					// Each field is copied onto this instance because a method cannot replace the
 					// object it runs on.
