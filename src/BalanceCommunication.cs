@@ -359,13 +359,13 @@ namespace CalvaDor
         public void SetSetting(SettingCommunication settingCommunication)
         {
             // COM通信終了
-            _ = RS232C_StopComm(_handle);
+            RS232C_StopComm(_handle);
 
             // RS232C設定取得
             IntPtr ptrDCB = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DCB)));
             // The current DCB is read first and only the fields below are changed, so every other
             // setting, including the flag bits not set here, keeps its native value.
-            _ = RS232C_GetDCB(_handle, ptrDCB);
+            RS232C_GetDCB(_handle, ptrDCB);
             DCB dcb = (DCB)Marshal.PtrToStructure(ptrDCB, typeof(DCB));
             Marshal.FreeHGlobal(ptrDCB);
             ptrDCB = IntPtr.Zero;
@@ -433,23 +433,23 @@ namespace CalvaDor
             // RS232C設定変更
             ptrDCB = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DCB)));
             Marshal.StructureToPtr(dcb, ptrDCB, false);
-            _ = RS232C_SetDCB(_handle, ptrDCB);
+            RS232C_SetDCB(_handle, ptrDCB);
             Marshal.FreeHGlobal(ptrDCB);
             ptrDCB = IntPtr.Zero;
 
             // ターミネータを設定
             IntPtr ptrbuf = Marshal.StringToHGlobalAnsi(strDelmiter);
-            _ = RS232C_SetTerminate(_handle, ptrbuf, (uint)strDelmiter.Length);
+            RS232C_SetTerminate(_handle, ptrbuf, (uint)strDelmiter.Length);
             Marshal.FreeHGlobal(ptrbuf);
             ptrbuf = IntPtr.Zero;
 
             // ポート番号の設定
             int nPort = int.Parse(settingCommunication.PortName.Substring(3));     //先頭の"COM"を取り、数値化する	
-            _ = RS232C_SetCommPort(_handle, nPort);       // COM設定
+            RS232C_SetCommPort(_handle, nPort);       // COM設定
 
             // COM通信開始
-            _ = RS232C_PurgeSend(_handle);
-            _ = RS232C_PurgeRecv(_handle);
+            RS232C_PurgeSend(_handle);
+            RS232C_PurgeRecv(_handle);
         }
 
         /// <summary>
@@ -459,14 +459,14 @@ namespace CalvaDor
         {
             // Communication is stopped before restarting so that settings from SetSetting take
             // effect. The buffers are purged afterwards so stale bytes aren't read as a reply.
-            _ = RS232C_StopComm(_handle);
+            RS232C_StopComm(_handle);
 
             //通信開始
             int value = RS232C_StartComm(_handle);
 
             // COM通信開始
-            _ = RS232C_PurgeSend(_handle);
-            _ = RS232C_PurgeRecv(_handle);
+            RS232C_PurgeSend(_handle);
+            RS232C_PurgeRecv(_handle);
 
             // RS232C_StartComm returns 0 on failure, and any non-zero value counts as success.
             return value != 0;
@@ -477,7 +477,7 @@ namespace CalvaDor
         /// </summary> 
         public void Close()
         {
-            _ = RS232C_StopComm(_handle);
+            RS232C_StopComm(_handle);
         }
 
         /// <summary>
@@ -586,8 +586,8 @@ namespace CalvaDor
             //通信実施
             bThreadEnd = false;
 
-            _ = RS232C_PurgeSend(_handle);
-            _ = RS232C_PurgeRecv(_handle);
+            RS232C_PurgeSend(_handle);
+            RS232C_PurgeRecv(_handle);
 
             for (nUserID = 1; nUserID <= MAX_ID; nUserID++)
             {
@@ -716,8 +716,8 @@ namespace CalvaDor
             int nID = 0;
 
             //通信実施
-            _ = RS232C_PurgeSend(_handle);
-            _ = RS232C_PurgeRecv(_handle);
+            RS232C_PurgeSend(_handle);
+            RS232C_PurgeRecv(_handle);
 
             byte[] bUserInformation = new byte[11];
 
@@ -857,8 +857,8 @@ namespace CalvaDor
             byte[] bUserInformation = null;
 
             //通信実施
-            _ = RS232C_PurgeSend(_handle);
-            _ = RS232C_PurgeRecv(_handle);
+            RS232C_PurgeSend(_handle);
+            RS232C_PurgeRecv(_handle);
 
             // Holds the file's version of the current ID's 11 lines, each as 22 hex characters, to
             // compare with the balance's reply.
@@ -1072,7 +1072,7 @@ namespace CalvaDor
             for (nRetry = 0; nRetry < MAX_RETRY; nRetry++)
             {
                 //通信実施
-                _ = SendSerialNumber();
+                SendSerialNumber();
 
                 //通信応答受信
                 string strResponse = ComRecv();
@@ -1153,7 +1153,7 @@ namespace CalvaDor
             for (nRetry = 0; nRetry < MAX_RETRY; nRetry++)
             {
                 //通信実施
-                _ = SendUserID();
+                SendUserID();
 
                 //通信応答受信
                 string strResponse = ComRecv();
@@ -1235,7 +1235,7 @@ namespace CalvaDor
             for (nRetry = 0; nRetry < MAX_RETRY; nRetry++)
             {
                 //通信実施
-                _ = SendFirmwareVersion();
+                SendFirmwareVersion();
 
                 //通信応答受信
                 string strResponse = ComRecv();
@@ -1437,7 +1437,7 @@ namespace CalvaDor
                 if (bThreadEnd == true) { break; }
 
                 //通信実施
-                _ = SendReadUserIDInformation(nUserID);
+                SendReadUserIDInformation(nUserID);
 
                 //通信応答受信
                 for (nLineCount = 0; nLineCount < 11; nLineCount++)
@@ -1535,7 +1535,7 @@ namespace CalvaDor
             {
                 if (bThreadEnd == true) { break; }
                 //通信実施
-                _ = SendWriteUserIDInformation(nUserID, nLineNum, strUserIDInformation);
+                SendWriteUserIDInformation(nUserID, nLineNum, strUserIDInformation);
 
                 //通信応答受信
                 string strResponse = ComRecv();
