@@ -1047,10 +1047,9 @@ namespace CalvaDor
             // failure returns an empty string, which the callers treat as "no data" (2).
             if (RS232C_RecvMess(_handle, ptrRecv, 1024, ptrRecvLen, 9000) == 1)
             {
-                // Reads up to the first NUL. The byte count in ptrRecvLen is fetched but not used,
-                // so the string length is what the callers check.
+                // Reads up to the first NUL. The byte count in ptrRecvLen is not used, so the
+                // string length is what the callers check.
                 strRecvMessage = Marshal.PtrToStringAnsi(ptrRecv);       
-                uint nLen = (uint)(Marshal.PtrToStructure(ptrRecvLen, typeof(uint)));
                 RecvMessageLog(strRecvMessage);
             }
             Console.WriteLine( ptrRecv);
@@ -1634,7 +1633,6 @@ namespace CalvaDor
             string strCSDATA = strByteToHex.Substring((strByteToHex.Length - 8));
 
             // 末尾11行目の12-16バイトの格納値と比較を行う。
-            string strEndData = userIDInformation[10].Substring(14);
             // Characters 14–21 of line 11 are its last 4 bytes (bytes 8–11 of 11). The comparison
             // is by string, so the balance must send upper-case hex, as BitConverter.ToString
             // does.
